@@ -31,13 +31,14 @@ public static class Program
 
     public static void Command(string line)
     {
+        string name = line.Trim();
         var button = Engine.Objects.Select(o => o.GetComponent<Button>()).FirstOrDefault(b => b != null && b.interactable
-            && b.gameObject.activeInHierarchy && string.Equals(b.gameObject.name, line.Trim(), StringComparison.OrdinalIgnoreCase));
+            && b.gameObject.activeInHierarchy && string.Equals(b.gameObject.name, name, StringComparison.OrdinalIgnoreCase));
         if (button != null)
         {
             button.onClick.Invoke();
         }
-        else if (line.Trim().Equals("R", StringComparison.OrdinalIgnoreCase))
+        else if (name.Equals("R", StringComparison.OrdinalIgnoreCase))
         {
             Engine.Press(KeyCode.R);
         }

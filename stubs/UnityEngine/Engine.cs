@@ -86,7 +86,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() where T : class
         {
             T found = GetComponent<T>();
-            foreach (var child in Engine.Objects.Where(o => o.active && o.transform.parent == transform).ToList())
+            foreach (var child in Engine.Objects.Where(o => o.active && o.transform.parent == transform))
             {
                 found ??= child.transform.GetComponentInChildren<T>();
             }
