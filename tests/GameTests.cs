@@ -95,7 +95,22 @@ public class GameTests
     public void WinningAStageRaisesAndSavesTheMaximum()
     {
         Start(1);
-        Fight();
+        var enemy = Find("Enemy1").transform;
+        var place = enemy.localPosition;
+        while (Text("Enemy1HP") != "HP: 1")
+        {
+            Program.Command(Hp() <= 9 ? "Recovery" : "Attack1");
+        }
+        Find("Attack1").GetComponent<Button>().onClick.Invoke();
+        while (!Shown("Next"))
+        {
+            Engine.Step(0.1f);
+        }
+        Assert.Equal(place, enemy.localPosition);
+        while (Engine.Busy)
+        {
+            Engine.Step(0.1f);
+        }
         Assert.True(Shown("Win") && Shown("Next"));
         Assert.False(Shown("UpArrow"));
         Assert.Null(Find("Enemy1"));

@@ -8,6 +8,8 @@ public class Shake : MonoBehaviour
     public float fadeOutDuration = 0.5f;
     public float shakeDurationShort = 0.2f; 
     public float shakeDurationLong = 1f;
+    private Vector3 originalPos;
+    private int shakeCount; // 実行中の振動の数
 
     public void DoShake()
     {
@@ -16,7 +18,10 @@ public class Shake : MonoBehaviour
 
     private IEnumerator ShakeCoroutine()
     {
-        Vector3 originalPos = transform.localPosition;
+        if (shakeCount++ == 0)
+        {
+            originalPos = transform.localPosition;
+        }
 
         float elapsed = 0.0f;
         while (elapsed < shakeDuration)
@@ -30,6 +35,7 @@ public class Shake : MonoBehaviour
             yield return null;
         }
 
+        shakeCount--;
         transform.localPosition = originalPos;
     }
 }
