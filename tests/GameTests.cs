@@ -34,9 +34,9 @@ public class GameTests
         Program.Start();
     }
 
-    static void Fight()
+    static void Fight(Func<bool> stop = null)
     {
-        for (int turn = 0; turn < 100 && !Shown("Next") && !Shown("Retry"); turn++)
+        for (int turn = 0; turn < 100 && !Shown("Next") && !Shown("Retry") && stop?.Invoke() != true; turn++)
         {
             bool recover = Hp() <= 9 && !Label("Recovery").EndsWith("0回");
             Program.Command(recover ? "Recovery" : $"Attack{new[] { 1, 2, 3 }.OrderByDescending(Power).First()}");
@@ -97,10 +97,7 @@ public class GameTests
         Start(1);
         var enemy = Find("Enemy1").transform;
         var place = enemy.localPosition;
-        while (Text("Enemy1HP") != "HP: 1")
-        {
-            Program.Command(Hp() <= 9 ? "Recovery" : "Attack1");
-        }
+        Fight(() => Text("Enemy1HP") == "HP: 1");
         Find("Attack1").GetComponent<Button>().onClick.Invoke();
         while (!Shown("Next"))
         {
