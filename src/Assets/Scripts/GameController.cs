@@ -372,7 +372,7 @@ public class GameController : MonoBehaviour
         confirmText.text = "攻撃力を\n初期化しました。";
 
         maxDamage = 10;
-        PlayerPrefs.SetInt("MaxDamage", 10);
+        PlayerPrefs.SetInt("MaxDamage", maxDamage);
 
         playerRandomText.text = $"攻撃力\n{minDamage}～{maxDamage}";
         attackPowers[0] = UnityEngine.Random.Range(minDamage, maxDamage);
