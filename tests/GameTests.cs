@@ -99,7 +99,7 @@ public class GameTests
         var place = enemy.localPosition;
         Fight(() => Text("Enemy1HP") == "HP: 1");
         Find("Attack1").GetComponent<Button>().onClick.Invoke();
-        while (!Shown("Next"))
+        while (Engine.Busy && !Shown("Next"))
         {
             Engine.Step(0.1f);
         }
